@@ -13,6 +13,7 @@ namespace KactusDiscovery
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
                 new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/"));
+            OperationKnownTypes.Apply(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
         }
     }
