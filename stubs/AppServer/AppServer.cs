@@ -55,7 +55,7 @@ namespace AppServer
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
-            Serve("AS_GetRecords", ProviderName + " count " + Count + " command '" + CommandText + "'");
+            Serve("AS_GetRecords", ProviderName + " count " + Count + " command " + (CommandText == null ? "null" : "'" + CommandText + "'"));
             lock (providers)
             {
                 Provider provider = Find(ProviderName);
