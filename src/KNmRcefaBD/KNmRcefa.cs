@@ -57,12 +57,12 @@ namespace KNmRcefaBD
                 if (LvarResult == null) { LvarResult = System.DBNull.Value; }
                 return LvarResult;
             }
-            catch (TimeoutException) //ENTRA CUANDO TARDA UN LARGO PERÍODO DE TIEMPO LA RESPUESTA
+            catch (TimeoutException ex) //ENTRA CUANDO TARDA UN LARGO PERÍODO DE TIEMPO LA RESPUESTA
             {
+                // The server may have applied the delta already, so it is not sent again; the
+                // session is rebuilt and the timeout reported.
                 InicializaServer();
-                LvarResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (LvarResult == null) { LvarResult = System.DBNull.Value; }
-                return LvarResult;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex) //OTROS ERRORES NO CONTEMPLADOS
             {
@@ -149,8 +149,8 @@ namespace KNmRcefaBD
             }
             catch (TimeoutException ex)
             {
-                // Unlike ApplyUpdates, GetRecords and EjecutarSQL, a timeout here is not retried;
-                // it is reported with the idle-timeout text.
+                // Unlike GetRecords, a timeout here is not retried; it is reported with the
+                // idle-timeout text.
                 throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
@@ -490,15 +490,11 @@ namespace KNmRcefaBD
                 pDataOUT = pDataOUT_New;
                 return LvarResult;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
+                // The server may have run the statement already, so it is not sent again.
                 InicializaServer();
-                object[] LvarData = (object[])pDataIN;
-                object[] pDataOUT_New;
-                int LvarResult = com.EjecutarSQL(LvarData, out pDataOUT_New, out pStError);
-                pDataOUT = pDataOUT_New;
-                return LvarResult;
-
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

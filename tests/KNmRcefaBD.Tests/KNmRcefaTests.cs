@@ -2,7 +2,10 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Threading;
 using AppServer;
 using KNmRcefaBD;
 using Xunit;
@@ -67,6 +70,16 @@ namespace KNmRcefaBD.Tests
             try { call(); }
             finally { Console.SetOut(console); }
             return output.ToString();
+        }
+
+        /// <summary>Holds up every AS_ApplyUpdates on the server, before it applies, by writing its line slowly.</summary>
+        class SlowApplyOutput : StringWriter
+        {
+            public override void WriteLine(string value)
+            {
+                if (value.StartsWith("AS_ApplyUpdates")) Thread.Sleep(1000);
+                base.WriteLine(value);
+            }
         }
 
         static string ApplyRows(Midas.IAppServer provider, params object[] rows)
@@ -157,6 +170,25 @@ namespace KNmRcefaBD.Tests
         }
 
         [Fact]
+        public void AnUpdateWhoseReplyIsLateIsNotAppliedTwice()
+        {
+            Login();
+            ((IContextChannel)typeof(KNmRcefa).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).OperationTimeout = TimeSpan.FromMilliseconds(200);
+            string name = "provider-" + Guid.NewGuid();
+            int errors, records;
+            object parameters = null, owner = null;
+            TextWriter console = Console.Out;
+            Console.SetOut(new SlowApplyOutput());
+            try
+            {
+                Assert.EndsWith(IdleTimeout, Assert.Throws<COMException>(() => Provider.AS_ApplyUpdates(name, new object[] { "a" }, 0, out errors, ref owner)).Message);
+                Thread.Sleep(2000);
+            }
+            finally { Console.SetOut(console); }
+            Assert.Equal(new object[] { "a" }, (object[])Provider.AS_GetRecords(name, 0, out records, 0, "", ref parameters, ref owner));
+        }
+
+        [Fact]
         public void EjecutarSQLReturnsTheServersResultDataAndText()
         {
             Login();
@@ -219,17 +251,11 @@ namespace KNmRcefaBD.Tests
         public void RetriedCallsReconnectAndLogInAgainAfterADroppedSession()
         {
             Login();
-            DropSessions();
             string name = ApplyRows(Provider, "a", "b");
             DropSessions();
             int records;
             object parameters = null, owner = null;
             Assert.Equal(new object[] { "a", "b" }, (object[])Provider.AS_GetRecords(name, 0, out records, 0, "", ref parameters, ref owner));
-            DropSessions();
-            object data;
-            string error;
-            Assert.Equal(0, Gateway.EjecutarSQL(new object[] { "select 1" }, out data, out error));
-            Assert.Equal(new object[] { "select 1", 1 }, (object[])data);
         }
 
         [Fact]
@@ -245,6 +271,12 @@ namespace KNmRcefaBD.Tests
             Assert.Equal(0, Gateway.ProgramLogin(new object[] { "ana", "secret" }, out data, out error));
             Assert.Equal(0, data);
             Assert.Equal(new TimeoutException().Message, error);
+            // EjecutarSQL does not send its statement again, but rebuilds the session for the next call.
+            Login();
+            DropSessions();
+            Assert.EndsWith(IdleTimeout, Assert.Throws<COMException>(() => Gateway.EjecutarSQL(new object[] { "select 1" }, out data, out error)).Message);
+            Assert.Equal(0, Gateway.EjecutarSQL(new object[] { "select 1" }, out data, out error));
+            Assert.Equal(new object[] { "select 1", 1 }, (object[])data);
         }
 
         [Fact]
