@@ -281,8 +281,8 @@ namespace KNmRcefaBD
             }
             catch (CommunicationException ex)//ENTRA SI HA SUPERADO EL TIEMPO DE INACTIVIDAD
             {
-                // Transport failures during login are returned as 0 plus text rather than thrown.
-                // A re-login failing this way therefore passes InicializaServer's check.
+                // Transport failures during login are returned as 0 plus text rather than thrown;
+                // InicializaServer tells them from a login by the data out being 0.
                 p_data_out = 0;
                 p_txtError = ex.Message;
                 return 0;
@@ -503,13 +503,13 @@ namespace KNmRcefaBD
         }
         /// <summary>
         /// Rebuilds the channel from the last endpoint values and logs in again with the last login
-        /// input. Set_Appserver and ProgramLogin must have run first. A login result of 1 is raised
-        /// as a COMException carrying the server's error text.
+        /// input. Set_Appserver and ProgramLogin must have run first. A login result of 1, or a
+        /// transport failure of the login, is raised as a COMException carrying the error text.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new COMException(g_Txterror);
         }
 
@@ -520,6 +520,8 @@ namespace KNmRcefaBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            // The channel that is replaced, on a reconnect a dead one, is aborted so it is not left open.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 
