@@ -62,9 +62,9 @@ namespace KNmRcefaBD.Tests
             host.Open();
         }
 
-        static string ServerOutput(Action call)
+        static string ServerOutput(Action call, StringWriter output = null)
         {
-            StringWriter output = new StringWriter();
+            output = output ?? new StringWriter();
             TextWriter console = Console.Out;
             Console.SetOut(output);
             try { call(); }
@@ -177,14 +177,11 @@ namespace KNmRcefaBD.Tests
             string name = "provider-" + Guid.NewGuid();
             int errors, records;
             object parameters = null, owner = null;
-            TextWriter console = Console.Out;
-            Console.SetOut(new SlowApplyOutput());
-            try
+            ServerOutput(() =>
             {
                 Assert.EndsWith(IdleTimeout, Assert.Throws<COMException>(() => Provider.AS_ApplyUpdates(name, new object[] { "a" }, 0, out errors, ref owner)).Message);
                 Thread.Sleep(2000);
-            }
-            finally { Console.SetOut(console); }
+            }, new SlowApplyOutput());
             Assert.Equal(new object[] { "a" }, (object[])Provider.AS_GetRecords(name, 0, out records, 0, "", ref parameters, ref owner));
         }
 
