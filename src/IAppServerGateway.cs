@@ -9,7 +9,7 @@ using System.Runtime.InteropServices;
 [ComVisible(true)]
 public interface IAppServerGateway
 {
-    void Set_Appserver(string valueA, string valueB);
+    void Set_Appserver(string server, string port);
     int  ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
     int  Generic(object pDataIN, out object pDataOUT);
     DateTime BuscarFechaServidor();

@@ -27,8 +27,8 @@ namespace KNmRcefaBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_port;
 
         //------------------------------ IAppServer -----------------------------------
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -508,7 +508,7 @@ namespace KNmRcefaBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new COMException(g_Txterror);
         }
@@ -516,13 +516,13 @@ namespace KNmRcefaBD
         /// <summary>
         /// Keeps both values so InicializaServer can open an equivalent channel after a timeout.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = server;
+            g_port = port;
             // The channel that is replaced, on a reconnect a dead one, is aborted so it is not left open.
             if (com != null) ((IClientChannel)com).Abort();
-            com = new KactusDiscovery.ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<IAppServerService>(server, port).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
