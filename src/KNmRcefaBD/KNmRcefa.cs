@@ -80,7 +80,7 @@ namespace KNmRcefaBD
 
             object[] objParams;
             // A non-array value is wrapped, so Params = 5 is sent as { 5 }.
-            if ((Params is object[]) & !(Params is DBNull)) objParams = (object[])Params;
+            if (Params is object[]) objParams = (object[])Params;
             else
             {
                 objParams = new object[1];
@@ -269,9 +269,8 @@ namespace KNmRcefaBD
                 g_data_in = p_data_in;
                 // g_data_in is stored before the cast, so InicializaServer can log in again with
                 // the same input.
-                object[] pDataIN = (object[])p_data_in;
                 object[] pDataOUT;
-                int LvarResult = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int LvarResult = com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return LvarResult;
             }
@@ -341,8 +340,7 @@ namespace KNmRcefaBD
         {
             try
             {
-                 DateTime pFecha = com.BuscarFechaServidor();
-                 return pFecha;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -391,9 +389,8 @@ namespace KNmRcefaBD
         {
             try
             {
-                object[] LvararrProgramIN = (object[])pArrPrograma;
                 object[] pDataOUT_New;
-                com.BuscarPathProgramaArreglo(LvararrProgramIN, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_New);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_New);
                 pDataOUT = pDataOUT_New;
             }
             catch (FaultException ex)
@@ -418,9 +415,7 @@ namespace KNmRcefaBD
         {
             try
             {
-                object[] LvarData = (object[])pDataIN;
-                int LvarResult =  com.GenerarRMT(LvarData);
-                return LvarResult;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -444,8 +439,7 @@ namespace KNmRcefaBD
         {
             try
             {
-                object[] LvarData = (object[])pDataIN;
-                com.AsignaEmpresa(LvarData);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -469,9 +463,8 @@ namespace KNmRcefaBD
         {
             try
             {
-                object[] LvarData = (object[])pDataIN;
                 object[] pDataOUT_New;
-                int LvarResult = com.EjecutarSQL(LvarData, out pDataOUT_New,out pStError);
+                int LvarResult = com.EjecutarSQL((object[])pDataIN, out pDataOUT_New,out pStError);
                 pDataOUT = pDataOUT_New;
                 return LvarResult;
             }
@@ -481,12 +474,9 @@ namespace KNmRcefaBD
             }
             catch (CommunicationException)
             {
-                // The input cast is repeated because LvarData from the try block is out of scope
-                // here.
                 InicializaServer();
-                object[] LvarData = (object[])pDataIN;
                 object[] pDataOUT_New;
-                int LvarResult = com.EjecutarSQL(LvarData, out pDataOUT_New, out pStError);
+                int LvarResult = com.EjecutarSQL((object[])pDataIN, out pDataOUT_New, out pStError);
                 pDataOUT = pDataOUT_New;
                 return LvarResult;
             }
